@@ -4,7 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.Collections.ObjectModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Threading;
 using ComBridge.ServiceReference;
 
@@ -22,6 +25,7 @@ namespace KNmGirteWCF
                 operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
                 operation.Behaviors.Add(new ObjectArraySerializerBehavior(operation));
             }
+            host.Description.Behaviors.Add(new RelatedFaultBehavior());
             host.Open();
             Console.WriteLine("Kactus stand-in listening on " + endpoint.Address);
             Thread.Sleep(Timeout.Infinite);
@@ -38,6 +42,37 @@ namespace KNmGirteWCF
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
             return base.CreateSerializer(type, name, ns, new List<Type>(knownTypes) { typeof(object[]) });
+        }
+    }
+
+    // Mono's WCF sends a fault without RelatesTo, so the client never matches it to its call: set here.
+    public class RelatedFaultBehavior : IServiceBehavior, IErrorHandler
+    {
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            if (OperationContext.Current == null)
+                return;
+            fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message), null);
+            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
+        }
+
+        public bool HandleError(Exception error)
+        {
+            return false;
+        }
+
+        public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
+            foreach (ChannelDispatcher dispatcher in serviceHostBase.ChannelDispatchers)
+                dispatcher.ErrorHandlers.Add(this);
+        }
+
+        public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase, Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters)
+        {
+        }
+
+        public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
         }
     }
 }
