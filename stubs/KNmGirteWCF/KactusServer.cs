@@ -49,7 +49,7 @@ namespace KNmGirteWCF
             lock (Database)
             using (SqliteCommand command = new SqliteCommand(sql, Database))
             {
-                foreach (object arg in args ?? new object[0])
+                foreach (object arg in args)
                     command.Parameters.Add(new SqliteParameter { Value = arg });
                 using (SqliteDataReader reader = command.ExecuteReader())
                 {
