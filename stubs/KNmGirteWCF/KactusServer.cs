@@ -43,12 +43,19 @@ namespace KNmGirteWCF
             return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
 
+        private static long TotalChanges()
+        {
+            using (SqliteCommand command = new SqliteCommand("SELECT total_changes()", Database))
+                return (long)command.ExecuteScalar();
+        }
+
         // Runs sql with args bound to its ? in order: the rows it reads, or null and the rows changed.
         private static object[] Run(string sql, object[] args, out int changed)
         {
             lock (Database)
             using (SqliteCommand command = new SqliteCommand(sql, Database))
             {
+                long before = TotalChanges();
                 foreach (object arg in args)
                     command.Parameters.Add(new SqliteParameter { Value = arg });
                 using (SqliteDataReader reader = command.ExecuteReader())
@@ -61,7 +68,7 @@ namespace KNmGirteWCF
                             row[i] = reader.IsDBNull(i) ? null : reader.GetValue(i);
                         rows.Add(row);
                     }
-                    changed = reader.RecordsAffected;
+                    changed = (int)(TotalChanges() - before);
                     return reader.FieldCount > 0 ? rows.ToArray() : null;
                 }
             }
