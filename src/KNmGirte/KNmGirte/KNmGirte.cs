@@ -13,7 +13,7 @@ namespace KNmGirteBD
     [ComVisible(true)]
     public interface IKNmGirte
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -45,7 +45,7 @@ namespace KNmGirteBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -55,13 +55,13 @@ namespace KNmGirteBD
 
 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            ServiceWrapper<IAppServiceWcf> wrapper = new ServiceWrapper<IAppServiceWcf>(valueA, valueB);
+            ServiceWrapper<IAppServiceWcf> wrapper = new ServiceWrapper<IAppServiceWcf>(host, port);
 
             this.com = wrapper.Channel;
         }
@@ -72,8 +72,8 @@ namespace KNmGirteBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
 
 
