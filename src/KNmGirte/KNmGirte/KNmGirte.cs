@@ -34,7 +34,7 @@ namespace KNmGirteBD
     {
 
 
-        private IAppServiceWcf com = null;
+        private IAppServiceWcf channel = null;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente"; 
 
         public KNmGirte()
@@ -63,7 +63,7 @@ namespace KNmGirteBD
 
             ServiceWrapper<IAppServiceWcf> wrapper = new ServiceWrapper<IAppServiceWcf>(host, port);
 
-            this.com = wrapper.Channel;
+            this.channel = wrapper.Channel;
         }
 
 
@@ -89,7 +89,7 @@ namespace KNmGirteBD
             object objTmp;
         try
         {
-            objTmp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+            objTmp = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
             if (objTmp == null)
                 return DBNull.Value;
             else
@@ -102,7 +102,7 @@ namespace KNmGirteBD
         catch (CommunicationException)
         {
             InicializaServer();
-            objTmp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+            objTmp = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
             if (objTmp == null)
                 return DBNull.Value;
             else
@@ -112,7 +112,7 @@ namespace KNmGirteBD
         {
             InicializaServer();
 
-            objTmp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+            objTmp = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
             if (objTmp == null)
                 return DBNull.Value;
             else
@@ -143,7 +143,7 @@ namespace KNmGirteBD
             object objTmp;
             try
             {
-                objTmp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
+                objTmp = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
                 Params = "";
                 return objTmp;
             }
@@ -156,7 +156,7 @@ namespace KNmGirteBD
             {
                 InicializaServer();
 
-                objTmp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
+                objTmp = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
                 Params = "";
                 return objTmp;
             }
@@ -164,7 +164,7 @@ namespace KNmGirteBD
             {
                 InicializaServer();
 
-                objTmp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
+                objTmp = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
                 Params = "";
                 return objTmp;
             }
@@ -187,7 +187,7 @@ namespace KNmGirteBD
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, Parameters);
+                return channel.AS_DataRequest(ProviderName, Parameters);
             }
             catch (FaultException e)
             {
@@ -197,7 +197,7 @@ namespace KNmGirteBD
             {
                 InicializaServer();
 
-                return com.AS_DataRequest(ProviderName, Parameters);
+                return channel.AS_DataRequest(ProviderName, Parameters);
 
             }
             catch (TimeoutException et)
@@ -214,7 +214,7 @@ namespace KNmGirteBD
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -223,7 +223,7 @@ namespace KNmGirteBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (TimeoutException et)
             {
@@ -239,7 +239,7 @@ namespace KNmGirteBD
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -248,7 +248,7 @@ namespace KNmGirteBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException et)
             {
@@ -264,7 +264,7 @@ namespace KNmGirteBD
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -273,7 +273,7 @@ namespace KNmGirteBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException et)
             {
@@ -291,7 +291,7 @@ namespace KNmGirteBD
              
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -325,7 +325,7 @@ namespace KNmGirteBD
                     g_data_in = p_data_in;
                     object[] p_data_in2 = (object[])p_data_in;
                     object[] p_data_out2;
-                    int retorno = com.ProgramLogin(p_data_in2, out p_data_out2, out p_txtError);
+                    int retorno = channel.ProgramLogin(p_data_in2, out p_data_out2, out p_txtError);
                     p_data_out = p_data_out2;
                     
                     return retorno;
@@ -373,7 +373,7 @@ namespace KNmGirteBD
             try
             {
                 object[] temp;
-                int iResult = Convert.ToInt32(com.Generic(pData, out temp));
+                int iResult = Convert.ToInt32(channel.Generic(pData, out temp));
                 pDataOUT = temp;
                 return iResult;
             }
@@ -399,7 +399,7 @@ namespace KNmGirteBD
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return channel.BuscarFechaServidor();
                    
             }
             catch (FaultException e)
@@ -424,7 +424,7 @@ namespace KNmGirteBD
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                channel.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException e)
             {
@@ -450,7 +450,7 @@ namespace KNmGirteBD
             {
                 object[] pArrPrograma2 = (object[])pArrPrograma;
                 object[] pData2;
-                com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out pData2);
+                channel.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out pData2);
                 pDataOUT = pData2;
             }
             catch (FaultException e)
@@ -476,7 +476,7 @@ namespace KNmGirteBD
             try
             {
                 object[] pData = (object[])pDataIN;
-                int iResult = Convert.ToInt32(com.GenerarRMT(pData));
+                int iResult = Convert.ToInt32(channel.GenerarRMT(pData));
                 return iResult;
             }
             catch (FaultException e)
@@ -503,7 +503,7 @@ namespace KNmGirteBD
             {
                 
                 object[] pData = (object[])pDataIN;
-                com.AsignaEmpresa(pData);
+                channel.AsignaEmpresa(pData);
             }
             catch (FaultException e)
             {
@@ -530,7 +530,7 @@ namespace KNmGirteBD
             {
                 object[] pData = (object[])pDataIN;
                 object[] pData2;
-                int iResult = Convert.ToInt32(com.EjecutarSQL(pData,out pData2, out pStError));
+                int iResult = Convert.ToInt32(channel.EjecutarSQL(pData,out pData2, out pStError));
                 pDataOUT = pData2;
                 return iResult;
             }
@@ -544,7 +544,7 @@ namespace KNmGirteBD
                 object[] pData = (object[])pDataIN;
                 object[] pData2;
 
-                int iResult = Convert.ToInt32(com.EjecutarSQL(pData, out pData2, out pStError));
+                int iResult = Convert.ToInt32(channel.EjecutarSQL(pData, out pData2, out pStError));
                 pDataOUT = pData2;
                 return iResult;
             }
@@ -554,7 +554,7 @@ namespace KNmGirteBD
                 object[] pData = (object[])pDataIN;
                 object[] pData2;
 
-                int iResult = Convert.ToInt32(com.EjecutarSQL(pData, out pData2, out pStError));
+                int iResult = Convert.ToInt32(channel.EjecutarSQL(pData, out pData2, out pStError));
                 pDataOUT = pData2;
                 return iResult;
             }
@@ -574,15 +574,15 @@ namespace KNmGirteBD
 
         public void Dispose()
         {
-            if (com != null)
+            if (channel != null)
             {
-                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                if (((IClientChannel)channel).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)com).Abort();
+                    ((IClientChannel)channel).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();
+                    ((IClientChannel)channel).Close();
                 }
             }
         }
