@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using KactusDiscovery;
 using ComBridge.ServiceReference;
 using System.ServiceModel;
-using System.Security.Cryptography;
 
 
 namespace KNmGirteBD
@@ -131,7 +130,7 @@ namespace KNmGirteBD
             if (Params is System.DBNull)
                 Params = "";
             object[] Parameters;
-            if (Params is System.Object[] && !(Params is System.DBNull))
+            if (Params is System.Object[])
                 Parameters = (object[])Params;
 
             else
@@ -323,9 +322,8 @@ namespace KNmGirteBD
             {
                
                     g_data_in = p_data_in;
-                    object[] p_data_in2 = (object[])p_data_in;
                     object[] p_data_out2;
-                    int retorno = channel.ProgramLogin(p_data_in2, out p_data_out2, out p_txtError);
+                    int retorno = channel.ProgramLogin((object[])p_data_in, out p_data_out2, out p_txtError);
                     p_data_out = p_data_out2;
                     
                     return retorno;
@@ -373,7 +371,7 @@ namespace KNmGirteBD
             try
             {
                 object[] temp;
-                int iResult = Convert.ToInt32(channel.Generic(pData, out temp));
+                int iResult = channel.Generic(pData, out temp);
                 pDataOUT = temp;
                 return iResult;
             }
@@ -448,9 +446,8 @@ namespace KNmGirteBD
         {
             try
             {
-                object[] pArrPrograma2 = (object[])pArrPrograma;
                 object[] pData2;
-                channel.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out pData2);
+                channel.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData2);
                 pDataOUT = pData2;
             }
             catch (FaultException e)
@@ -475,9 +472,7 @@ namespace KNmGirteBD
         {
             try
             {
-                object[] pData = (object[])pDataIN;
-                int iResult = Convert.ToInt32(channel.GenerarRMT(pData));
-                return iResult;
+                return channel.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -502,8 +497,7 @@ namespace KNmGirteBD
             try
             {
                 
-                object[] pData = (object[])pDataIN;
-                channel.AsignaEmpresa(pData);
+                channel.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -530,7 +524,7 @@ namespace KNmGirteBD
             {
                 object[] pData = (object[])pDataIN;
                 object[] pData2;
-                int iResult = Convert.ToInt32(channel.EjecutarSQL(pData,out pData2, out pStError));
+                int iResult = channel.EjecutarSQL(pData, out pData2, out pStError);
                 pDataOUT = pData2;
                 return iResult;
             }
@@ -544,7 +538,7 @@ namespace KNmGirteBD
                 object[] pData = (object[])pDataIN;
                 object[] pData2;
 
-                int iResult = Convert.ToInt32(channel.EjecutarSQL(pData, out pData2, out pStError));
+                int iResult = channel.EjecutarSQL(pData, out pData2, out pStError);
                 pDataOUT = pData2;
                 return iResult;
             }
@@ -554,7 +548,7 @@ namespace KNmGirteBD
                 object[] pData = (object[])pDataIN;
                 object[] pData2;
 
-                int iResult = Convert.ToInt32(channel.EjecutarSQL(pData, out pData2, out pStError));
+                int iResult = channel.EjecutarSQL(pData, out pData2, out pStError);
                 pDataOUT = pData2;
                 return iResult;
             }
